@@ -126,20 +126,11 @@ namespace DalviRia
 				}
 				else
 				{
-					if (remainder == 56)
-					{
-						padLength = 0;
-						appendOne = 0;
-						totalLength = inputLength + 8;
-					}
-					else
-					{
-						// When the remainder is 57 to 63 the padding spills into an extra block.
-						// For remainder 60: padLength = 63 - 60 + 56 = 59 and totalLength = 60 + 4
-						// + 64 = 128, so 60 + 1 + 59 + 8 = 128.
-						padLength = 63 - remainder + 56;
-						totalLength = inputLength + 64 - remainder + 64;
-					}
+					// When the remainder is 56 to 63 the padding spills into an extra block.
+					// For remainder 60: padLength = 63 - 60 + 56 = 59 and totalLength = 60 + 4
+					// + 64 = 128, so 60 + 1 + 59 + 8 = 128.
+					padLength = 63 - remainder + 56;
+					totalLength = inputLength + 64 - remainder + 64;
 				}
 				ArrayList arrayList = new ArrayList(input);
 				if (appendOne == 1)
@@ -334,7 +325,7 @@ namespace DalviRia
 			}
 			public static string Test(string message)
 			{
-				return "rnMD5 (" + message + ") = " + MD5.MDString(message);
+				return "\r\nMD5 (" + message + ") = " + MD5.MDString(message);
 			}
 			public static string TestSuite()
 			{
