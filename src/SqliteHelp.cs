@@ -247,7 +247,7 @@ namespace DalviRia
                         tran.Commit();
                         b = true;
                     }
-                    catch { b = false; }
+                    catch { tran.Rollback(); b = false; }
                 }
             }
             catch (Exception ex)
@@ -431,10 +431,10 @@ namespace DalviRia
             return table;
         }
 
-        public static bool GetObjFromUrl(string url, object level, object isover, object istext, object exT, object locationurl)
+        public static bool GetObjFromUrl(string url, ref object level, ref object isover, ref object istext, ref object exT, ref object locationurl)
         {
             bool b = false;
-            DataTable table = null;
+            DataTable table = new DataTable();
             try
             {
                 url = System.Web.HttpUtility.UrlEncode(url);
@@ -454,7 +454,6 @@ namespace DalviRia
                         SQLiteDataAdapter adapter = new SQLiteDataAdapter(command);
                         adapter.Fill(table);
                     }
-                    CloseCon();
                     if (table != null && table.Rows.Count > 0)
                     {
                         // The column values come back as strings through ToString. locationurl is
