@@ -138,8 +138,7 @@ namespace DalviRia
                 p3.Value = Convert.ToInt32(nn1[i].Attributes["isover"].Value);
                 SQLiteParameter p4 = new SQLiteParameter();
                 p4.DbType = DbType.Boolean;
-                // istext is always restored as true, whatever value was saved.
-                p4.Value = true;
+                p4.Value = Convert.ToBoolean(nn1[i].Attributes["istext"].Value);
                 SQLiteParameter p5 = new SQLiteParameter();
                 p5.DbType = DbType.String;
                 p5.Value = nn1[i].Attributes["ex"].Value;
