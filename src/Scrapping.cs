@@ -21,6 +21,13 @@ namespace DalviRia
         private static char[] CS = new char[] { ':', '\r', '\n', ' ', '\0', '\'', '\"', '(', ')' };
         
         public static List<string> fileTypes = new List<string>();
+
+        static Scrapping()
+        {
+            // Pages name code-page charsets such as gb2312 or windows-1252, which .NET knows
+            // only once this provider is registered.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
         
         /// <summary>
         /// Downloads one address and saves the body under saveDir. Only http addresses are fetched;
@@ -261,17 +268,17 @@ namespace DalviRia
                                         ms.Position = 0;
                                         string cc = new StreamReader(ms, true).ReadToEnd();
                                         // For example, '<meta charset="gb2312">' matches. The
-                                        // second regex isolates "charset=gb2312", Substring(8)
-                                        // drops "charset=", and the third regex keeps only
-                                        // letters, digits and hyphens.
-                                        Regex reg = new Regex("<meta[^>]*?charset[\\s]*=[\\s]*(\\w+)[a-zA-Z0-9\\-]*", RegexOptions.IgnoreCase);
+                                        // second regex isolates 'charset="gb2312', Substring(8)
+                                        // drops "charset=", and the third regex keeps the first
+                                        // run of letters, digits and hyphens.
+                                        Regex reg = new Regex("<meta[^>]*?charset[\\s]*=[\\s]*[\"']?(\\w+)[a-zA-Z0-9\\-]*", RegexOptions.IgnoreCase);
                                         Match mat = reg.Match(cc);
                                         if (mat.Success)
                                         {
                                             cc = mat.Groups[0].Value;
-                                            reg = new Regex("charset[\\s]*=[\\s]*(\\w+)[a-zA-Z0-9\\-]*", RegexOptions.IgnoreCase);
+                                            reg = new Regex("charset[\\s]*=[\\s]*[\"']?(\\w+)[a-zA-Z0-9\\-]*", RegexOptions.IgnoreCase);
                                             cc = reg.Match(cc).Groups[0].Value.Substring(8).Trim();
-                                            reg = new Regex("[a-zA-Z0-9\\-]*", RegexOptions.IgnoreCase);
+                                            reg = new Regex("[a-zA-Z0-9\\-]+", RegexOptions.IgnoreCase);
                                             mat = reg.Match(cc);
                                             if (mat.Success)
                                             {
@@ -615,7 +622,7 @@ namespace DalviRia
                 ms.Position = 0;
                 string filePath =
                     OBUtility.ConvertUrlToFile(
-                    Root, url).Replace("/", "").Replace(@"\\", @"\");
+                    Root, url).Replace(@"\\", @"\");
                 if (File.Exists(filePath))
                 {
                 File.Delete(filePath);
