@@ -112,7 +112,6 @@ namespace DalviRia
 			private static uint[] MD5_Append(byte[] input)
 			{
 				int padLength = 0;
-				int appendOne = 1;
 				int totalLength = 0;
 				int inputLength = input.Length;
 				// Padding fills each input up to a multiple of 64 bytes: data, one 0x80 byte,
@@ -133,10 +132,7 @@ namespace DalviRia
 					totalLength = inputLength + 64 - remainder + 64;
 				}
 				ArrayList arrayList = new ArrayList(input);
-				if (appendOne == 1)
-				{
-					arrayList.Add((byte)128);
-				}
+				arrayList.Add((byte)128);
 				for (int i = 0; i < padLength; i++)
 				{
 					arrayList.Add((byte)0);
