@@ -38,6 +38,7 @@ namespace DalviRia
             , string saveDir, out string urlPath)
         {
             urlPath = strUrl;
+            HttpWebResponse myResp = null;
             try
             {
                 Uri myUri = new Uri(strUrl);
@@ -46,7 +47,7 @@ namespace DalviRia
                     string strHtml = "";
                     HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(strUrl);
                     req.Timeout = timeout;
-                    HttpWebResponse myResp = (HttpWebResponse)req.GetResponse();
+                    myResp = (HttpWebResponse)req.GetResponse();
                     string cType = myResp.ContentType.ToLower();
                     urlPath = myResp.ResponseUri.AbsoluteUri;
                     Uri responseUri = myResp.ResponseUri;
@@ -98,13 +99,14 @@ namespace DalviRia
                                 Encoding encoding = null;
                                 try
                                 {
-                                    // Content-Encoding is used as a charset name here. A value
-                                    // GetEncoding does not know falls back to Encoding.Default; an
-                                    // empty header leaves encoding null so the reader detects a
-                                    // byte order mark instead.
-                                    if (!string.IsNullOrWhiteSpace(myResp.ContentEncoding))
+                                    // The charset comes from the Content-Type header. A value
+                                    // GetEncoding does not know falls back to Encoding.Default; no
+                                    // charset leaves encoding null so the reader detects a byte
+                                    // order mark instead.
+                                    string charset = new System.Net.Mime.ContentType(myResp.ContentType).CharSet;
+                                    if (!string.IsNullOrWhiteSpace(charset))
                                     {
-                                        encoding = Encoding.GetEncoding(myResp.ContentEncoding);
+                                        encoding = Encoding.GetEncoding(charset);
                                     }
                                 }
                                 catch
@@ -170,6 +172,8 @@ namespace DalviRia
             catch(Exception ex)
             {
                 Error.AddToList(strUrl, ex);
+                if (myResp != null)
+                    myResp.Close();
             }
             return "";
         }
@@ -182,6 +186,7 @@ namespace DalviRia
             , string saveDir, out string urlPath)
         {
             urlPath = strUrl;
+            HttpWebResponse myResp = null;
             try
             {
                 Uri myUri = new Uri(strUrl);
@@ -190,7 +195,7 @@ namespace DalviRia
                     string strHtml = "";
                     HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(strUrl);
                     req.Timeout = timeout;
-                    HttpWebResponse myResp = (HttpWebResponse)req.GetResponse();
+                    myResp = (HttpWebResponse)req.GetResponse();
                     string cType = myResp.ContentType.ToLower();
                     urlPath = myResp.ResponseUri.AbsoluteUri;
                     Uri responseUri = myResp.ResponseUri;
@@ -239,9 +244,10 @@ namespace DalviRia
                                 Encoding encoding = null;
                                 try
                                 {
-                                    if (!string.IsNullOrWhiteSpace(myResp.ContentEncoding))
+                                    string charset = new System.Net.Mime.ContentType(myResp.ContentType).CharSet;
+                                    if (!string.IsNullOrWhiteSpace(charset))
                                     {
-                                        encoding = Encoding.GetEncoding(myResp.ContentEncoding);
+                                        encoding = Encoding.GetEncoding(charset);
                                     }
                                 }
                                 catch
@@ -361,6 +367,8 @@ namespace DalviRia
             catch (Exception ex)
             {
                 Error.AddToList(strUrl, ex);
+                if (myResp != null)
+                    myResp.Close();
             }
             return "";
         }
@@ -590,7 +598,7 @@ namespace DalviRia
                         // 16 is the length of "background-image", so the url( search starts after
                         // the property name.
                         int start = m2.Index + 16;
-                        Regex reg2 = new Regex(@"url\((['""]?)(.+[^'""])\1\)", RegexOptions.IgnoreCase);
+                        Regex reg2 = new Regex(@"url\((['""]?)(.+?[^'""])\1\)", RegexOptions.IgnoreCase);
                         Match m3 = reg2.Match(srValue, start);
                         if (m3.Success)
                         {

@@ -69,6 +69,10 @@ public class ScrappingTests : IDisposable
         pages["/dir/"] = ("image/png", png);
         Assert.Equal("", Scrapping.GetHtml(site + "dir/", 5000, 0, folder, out urlPath));
         Assert.Equal(png, File.ReadAllBytes(Path.Combine(folder, new Uri(site).Host + "_" + new Uri(site).Port + "_dir_index.html")));
+
+        pages["/latin"] = ("text/plain; charset=windows-1252", Encoding.Latin1.GetBytes("café"));
+        Assert.Equal("café", Scrapping.GetHtml(site + "latin", 5000, 0, folder, out urlPath));
+        Assert.Equal("café", Scrapping.GetHtml2(site + "latin", 5000, 0, folder, out urlPath));
     }
 
     [Fact]
