@@ -247,7 +247,8 @@ namespace DalviRia
                         tran.Commit();
                         b = true;
                     }
-                    catch { tran.Rollback(); b = false; }
+                    catch { tran.Rollback(); throw; }
+                    finally { tran.Dispose(); }
                 }
             }
             catch (Exception ex)
@@ -415,13 +416,16 @@ namespace DalviRia
             DataTable table = new DataTable();
             try
             {
-                OpenCon();
-                using (SQLiteCommand command = new SQLiteCommand())
+                lock (con)
                 {
-                    command.Connection = con;
-                    command.CommandText = sql;
-                    SQLiteDataAdapter adapter = new SQLiteDataAdapter(command);
-                    adapter.Fill(table);
+                    OpenCon();
+                    using (SQLiteCommand command = new SQLiteCommand())
+                    {
+                        command.Connection = con;
+                        command.CommandText = sql;
+                        SQLiteDataAdapter adapter = new SQLiteDataAdapter(command);
+                        adapter.Fill(table);
+                    }
                 }
             }
             catch (Exception ex)

@@ -59,6 +59,7 @@ public class SqliteHelpTests
 
         Assert.False(SqliteHelp.Batch(new List<SQLiteCommand>() { new SQLiteCommand("update Links set level=5"), new SQLiteCommand("update Nothing set a=1") }));
         Assert.Equal(0, SqliteHelp.GetCount("level", "5"));
+        Assert.Contains(Error.ErrorList, e => e.Key == "System:Batch" && e.Value is SQLiteException);
 
         Assert.True(SqliteHelp.Batch(new List<SQLiteCommand>() { new SQLiteCommand("update Links set level=6") }));
         Assert.Equal(1, SqliteHelp.GetCount("level", "6"));
