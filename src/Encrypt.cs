@@ -14,14 +14,14 @@ namespace DalviRia
 				byte[] bytes = Convert.FromBase64String(strBase64);
 				// Bytes are decoded as UTF-8. Invalid Base64 input throws FormatException from
 				// Convert.FromBase64String.
-				return Encoding.GetEncoding("utf-8").GetString(bytes);
+				return Encoding.UTF8.GetString(bytes);
 			}
 
 			public static string encodeBase64String(string strSource)
 			{
 				// The text is encoded as UTF-8 before being converted to Base64, so it round-trips
 				// through decodeBase64String.
-				return System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("utf-8").GetBytes(strSource));
+				return Convert.ToBase64String(Encoding.UTF8.GetBytes(strSource));
 			}
 		}
 
@@ -59,10 +59,8 @@ namespace DalviRia
 				{
 					format = "X2";
 				}
-				byte[] bytes = array;
-				for (int i = 0; i < bytes.Length; i++)
+				foreach (byte b in array)
 				{
-					byte b = bytes[i];
 					hex += b.ToString(format);
 				}
 				return hex;
@@ -76,7 +74,7 @@ namespace DalviRia
 				a += F(b, c, d) + mj + ti;
 				// Left rotate by s bits. Every s passed in is between 4 and 23, so 32 - s is never
 				// 32. A shift of 32 would be masked to 0 and the rotate would break.
-				a = ((a << (s & 31)) | (a >> (32 - (s & 31))));
+				a = (a << s) | (a >> (32 - s));
 				a += b;
 			}
 			private static uint G(uint x, uint y, uint z)
@@ -86,7 +84,7 @@ namespace DalviRia
 			private static void GG(ref uint a, uint b, uint c, uint d, uint mj, int s, uint ti)
 			{
 				a += G(b, c, d) + mj + ti;
-				a = ((a << (s & 31)) | (a >> (32 - (s & 31))));
+				a = (a << s) | (a >> (32 - s));
 				a += b;
 			}
 			private static uint H(uint x, uint y, uint z)
@@ -96,7 +94,7 @@ namespace DalviRia
 			private static void HH(ref uint a, uint b, uint c, uint d, uint mj, int s, uint ti)
 			{
 				a += H(b, c, d) + mj + ti;
-				a = ((a << (s & 31)) | (a >> (32 - (s & 31))));
+				a = (a << s) | (a >> (32 - s));
 				a += b;
 			}
 			private static uint I(uint x, uint y, uint z)
@@ -106,7 +104,7 @@ namespace DalviRia
 			private static void II(ref uint a, uint b, uint c, uint d, uint mj, int s, uint ti)
 			{
 				a += I(b, c, d) + mj + ti;
-				a = ((a << (s & 31)) | (a >> (32 - (s & 31))));
+				a = (a << s) | (a >> (32 - s));
 				a += b;
 			}
 			private static uint[] MD5_Append(byte[] input)
@@ -158,16 +156,16 @@ namespace DalviRia
 				arrayList.Add(value8);
 				byte[] padded = (byte[])arrayList.ToArray(typeof(byte));
 				uint[] words = new uint[totalLength / 4];
-				long byteIndex = 0L;
-				long wordIndex = 0L;
-				while (byteIndex < (long)totalLength)
+				int byteIndex = 0;
+				int wordIndex = 0;
+				while (byteIndex < totalLength)
 				{
 					// Bytes are packed little-endian, four to a word, so byte 0 lands in the low 8
 					// bits. totalLength is always a multiple of 4 here, so byteIndex + 3 stays in
 					// range.
-					words[(int)wordIndex] = ((uint)padded[(int)byteIndex] | ((uint)padded[(int)(byteIndex + 1L)] << 8) | ((uint)padded[(int)(byteIndex + 2L)] << 16) | ((uint)padded[(int)(byteIndex + 3L)] << 24));
-					wordIndex += 1L;
-					byteIndex += 4L;
+					words[wordIndex] = (uint)padded[byteIndex] | ((uint)padded[byteIndex + 1] << 8) | ((uint)padded[byteIndex + 2] << 16) | ((uint)padded[byteIndex + 3] << 24);
+					wordIndex++;
+					byteIndex += 4;
 				}
 				return words;
 			}
@@ -181,7 +179,7 @@ namespace DalviRia
 				C = 2562383102u;
 				D = 271733878u;
 			}
-			private static uint[] MD5_Trasform(uint[] x)
+			private static uint[] MD5_Transform(uint[] x)
 			{
 				// Each pass consumes one 16-word (64-byte) block. The caller must pass a length
 				// that is a multiple of 16, or x[i + 15] goes past the end.
@@ -194,70 +192,70 @@ namespace DalviRia
 					// The argument order rotates aa, dd, cc, bb on every step. The word indexes
 					// and shift amounts follow a fixed schedule, so no call may be reordered or
 					// dropped.
-					MD5.FF(ref aa, bb, cc, dd, x[i], 7, 3614090360u);
-					MD5.FF(ref dd, aa, bb, cc, x[i + 1], 12, 3905402710u);
-					MD5.FF(ref cc, dd, aa, bb, x[i + 2], 17, 606105819u);
-					MD5.FF(ref bb, cc, dd, aa, x[i + 3], 22, 3250441966u);
-					MD5.FF(ref aa, bb, cc, dd, x[i + 4], 7, 4118548399u);
-					MD5.FF(ref dd, aa, bb, cc, x[i + 5], 12, 1200080426u);
-					MD5.FF(ref cc, dd, aa, bb, x[i + 6], 17, 2821735955u);
-					MD5.FF(ref bb, cc, dd, aa, x[i + 7], 22, 4249261313u);
-					MD5.FF(ref aa, bb, cc, dd, x[i + 8], 7, 1770035416u);
-					MD5.FF(ref dd, aa, bb, cc, x[i + 9], 12, 2336552879u);
-					MD5.FF(ref cc, dd, aa, bb, x[i + 10], 17, 4294925233u);
-					MD5.FF(ref bb, cc, dd, aa, x[i + 11], 22, 2304563134u);
-					MD5.FF(ref aa, bb, cc, dd, x[i + 12], 7, 1804603682u);
-					MD5.FF(ref dd, aa, bb, cc, x[i + 13], 12, 4254626195u);
-					MD5.FF(ref cc, dd, aa, bb, x[i + 14], 17, 2792965006u);
-					MD5.FF(ref bb, cc, dd, aa, x[i + 15], 22, 1236535329u);
-					MD5.GG(ref aa, bb, cc, dd, x[i + 1], 5, 4129170786u);
-					MD5.GG(ref dd, aa, bb, cc, x[i + 6], 9, 3225465664u);
-					MD5.GG(ref cc, dd, aa, bb, x[i + 11], 14, 643717713u);
-					MD5.GG(ref bb, cc, dd, aa, x[i], 20, 3921069994u);
-					MD5.GG(ref aa, bb, cc, dd, x[i + 5], 5, 3593408605u);
-					MD5.GG(ref dd, aa, bb, cc, x[i + 10], 9, 38016083u);
-					MD5.GG(ref cc, dd, aa, bb, x[i + 15], 14, 3634488961u);
-					MD5.GG(ref bb, cc, dd, aa, x[i + 4], 20, 3889429448u);
-					MD5.GG(ref aa, bb, cc, dd, x[i + 9], 5, 568446438u);
-					MD5.GG(ref dd, aa, bb, cc, x[i + 14], 9, 3275163606u);
-					MD5.GG(ref cc, dd, aa, bb, x[i + 3], 14, 4107603335u);
-					MD5.GG(ref bb, cc, dd, aa, x[i + 8], 20, 1163531501u);
-					MD5.GG(ref aa, bb, cc, dd, x[i + 13], 5, 2850285829u);
-					MD5.GG(ref dd, aa, bb, cc, x[i + 2], 9, 4243563512u);
-					MD5.GG(ref cc, dd, aa, bb, x[i + 7], 14, 1735328473u);
-					MD5.GG(ref bb, cc, dd, aa, x[i + 12], 20, 2368359562u);
-					MD5.HH(ref aa, bb, cc, dd, x[i + 5], 4, 4294588738u);
-					MD5.HH(ref dd, aa, bb, cc, x[i + 8], 11, 2272392833u);
-					MD5.HH(ref cc, dd, aa, bb, x[i + 11], 16, 1839030562u);
-					MD5.HH(ref bb, cc, dd, aa, x[i + 14], 23, 4259657740u);
-					MD5.HH(ref aa, bb, cc, dd, x[i + 1], 4, 2763975236u);
-					MD5.HH(ref dd, aa, bb, cc, x[i + 4], 11, 1272893353u);
-					MD5.HH(ref cc, dd, aa, bb, x[i + 7], 16, 4139469664u);
-					MD5.HH(ref bb, cc, dd, aa, x[i + 10], 23, 3200236656u);
-					MD5.HH(ref aa, bb, cc, dd, x[i + 13], 4, 681279174u);
-					MD5.HH(ref dd, aa, bb, cc, x[i], 11, 3936430074u);
-					MD5.HH(ref cc, dd, aa, bb, x[i + 3], 16, 3572445317u);
-					MD5.HH(ref bb, cc, dd, aa, x[i + 6], 23, 76029189u);
-					MD5.HH(ref aa, bb, cc, dd, x[i + 9], 4, 3654602809u);
-					MD5.HH(ref dd, aa, bb, cc, x[i + 12], 11, 3873151461u);
-					MD5.HH(ref cc, dd, aa, bb, x[i + 15], 16, 530742520u);
-					MD5.HH(ref bb, cc, dd, aa, x[i + 2], 23, 3299628645u);
-					MD5.II(ref aa, bb, cc, dd, x[i], 6, 4096336452u);
-					MD5.II(ref dd, aa, bb, cc, x[i + 7], 10, 1126891415u);
-					MD5.II(ref cc, dd, aa, bb, x[i + 14], 15, 2878612391u);
-					MD5.II(ref bb, cc, dd, aa, x[i + 5], 21, 4237533241u);
-					MD5.II(ref aa, bb, cc, dd, x[i + 12], 6, 1700485571u);
-					MD5.II(ref dd, aa, bb, cc, x[i + 3], 10, 2399980690u);
-					MD5.II(ref cc, dd, aa, bb, x[i + 10], 15, 4293915773u);
-					MD5.II(ref bb, cc, dd, aa, x[i + 1], 21, 2240044497u);
-					MD5.II(ref aa, bb, cc, dd, x[i + 8], 6, 1873313359u);
-					MD5.II(ref dd, aa, bb, cc, x[i + 15], 10, 4264355552u);
-					MD5.II(ref cc, dd, aa, bb, x[i + 6], 15, 2734768916u);
-					MD5.II(ref bb, cc, dd, aa, x[i + 13], 21, 1309151649u);
-					MD5.II(ref aa, bb, cc, dd, x[i + 4], 6, 4149444226u);
-					MD5.II(ref dd, aa, bb, cc, x[i + 11], 10, 3174756917u);
-					MD5.II(ref cc, dd, aa, bb, x[i + 2], 15, 718787259u);
-					MD5.II(ref bb, cc, dd, aa, x[i + 9], 21, 3951481745u);
+					MD5.FF(ref aa, bb, cc, dd, x[i], S11, 3614090360u);
+					MD5.FF(ref dd, aa, bb, cc, x[i + 1], S12, 3905402710u);
+					MD5.FF(ref cc, dd, aa, bb, x[i + 2], S13, 606105819u);
+					MD5.FF(ref bb, cc, dd, aa, x[i + 3], S14, 3250441966u);
+					MD5.FF(ref aa, bb, cc, dd, x[i + 4], S11, 4118548399u);
+					MD5.FF(ref dd, aa, bb, cc, x[i + 5], S12, 1200080426u);
+					MD5.FF(ref cc, dd, aa, bb, x[i + 6], S13, 2821735955u);
+					MD5.FF(ref bb, cc, dd, aa, x[i + 7], S14, 4249261313u);
+					MD5.FF(ref aa, bb, cc, dd, x[i + 8], S11, 1770035416u);
+					MD5.FF(ref dd, aa, bb, cc, x[i + 9], S12, 2336552879u);
+					MD5.FF(ref cc, dd, aa, bb, x[i + 10], S13, 4294925233u);
+					MD5.FF(ref bb, cc, dd, aa, x[i + 11], S14, 2304563134u);
+					MD5.FF(ref aa, bb, cc, dd, x[i + 12], S11, 1804603682u);
+					MD5.FF(ref dd, aa, bb, cc, x[i + 13], S12, 4254626195u);
+					MD5.FF(ref cc, dd, aa, bb, x[i + 14], S13, 2792965006u);
+					MD5.FF(ref bb, cc, dd, aa, x[i + 15], S14, 1236535329u);
+					MD5.GG(ref aa, bb, cc, dd, x[i + 1], S21, 4129170786u);
+					MD5.GG(ref dd, aa, bb, cc, x[i + 6], S22, 3225465664u);
+					MD5.GG(ref cc, dd, aa, bb, x[i + 11], S23, 643717713u);
+					MD5.GG(ref bb, cc, dd, aa, x[i], S24, 3921069994u);
+					MD5.GG(ref aa, bb, cc, dd, x[i + 5], S21, 3593408605u);
+					MD5.GG(ref dd, aa, bb, cc, x[i + 10], S22, 38016083u);
+					MD5.GG(ref cc, dd, aa, bb, x[i + 15], S23, 3634488961u);
+					MD5.GG(ref bb, cc, dd, aa, x[i + 4], S24, 3889429448u);
+					MD5.GG(ref aa, bb, cc, dd, x[i + 9], S21, 568446438u);
+					MD5.GG(ref dd, aa, bb, cc, x[i + 14], S22, 3275163606u);
+					MD5.GG(ref cc, dd, aa, bb, x[i + 3], S23, 4107603335u);
+					MD5.GG(ref bb, cc, dd, aa, x[i + 8], S24, 1163531501u);
+					MD5.GG(ref aa, bb, cc, dd, x[i + 13], S21, 2850285829u);
+					MD5.GG(ref dd, aa, bb, cc, x[i + 2], S22, 4243563512u);
+					MD5.GG(ref cc, dd, aa, bb, x[i + 7], S23, 1735328473u);
+					MD5.GG(ref bb, cc, dd, aa, x[i + 12], S24, 2368359562u);
+					MD5.HH(ref aa, bb, cc, dd, x[i + 5], S31, 4294588738u);
+					MD5.HH(ref dd, aa, bb, cc, x[i + 8], S32, 2272392833u);
+					MD5.HH(ref cc, dd, aa, bb, x[i + 11], S33, 1839030562u);
+					MD5.HH(ref bb, cc, dd, aa, x[i + 14], S34, 4259657740u);
+					MD5.HH(ref aa, bb, cc, dd, x[i + 1], S31, 2763975236u);
+					MD5.HH(ref dd, aa, bb, cc, x[i + 4], S32, 1272893353u);
+					MD5.HH(ref cc, dd, aa, bb, x[i + 7], S33, 4139469664u);
+					MD5.HH(ref bb, cc, dd, aa, x[i + 10], S34, 3200236656u);
+					MD5.HH(ref aa, bb, cc, dd, x[i + 13], S31, 681279174u);
+					MD5.HH(ref dd, aa, bb, cc, x[i], S32, 3936430074u);
+					MD5.HH(ref cc, dd, aa, bb, x[i + 3], S33, 3572445317u);
+					MD5.HH(ref bb, cc, dd, aa, x[i + 6], S34, 76029189u);
+					MD5.HH(ref aa, bb, cc, dd, x[i + 9], S31, 3654602809u);
+					MD5.HH(ref dd, aa, bb, cc, x[i + 12], S32, 3873151461u);
+					MD5.HH(ref cc, dd, aa, bb, x[i + 15], S33, 530742520u);
+					MD5.HH(ref bb, cc, dd, aa, x[i + 2], S34, 3299628645u);
+					MD5.II(ref aa, bb, cc, dd, x[i], S41, 4096336452u);
+					MD5.II(ref dd, aa, bb, cc, x[i + 7], S42, 1126891415u);
+					MD5.II(ref cc, dd, aa, bb, x[i + 14], S43, 2878612391u);
+					MD5.II(ref bb, cc, dd, aa, x[i + 5], S44, 4237533241u);
+					MD5.II(ref aa, bb, cc, dd, x[i + 12], S41, 1700485571u);
+					MD5.II(ref dd, aa, bb, cc, x[i + 3], S42, 2399980690u);
+					MD5.II(ref cc, dd, aa, bb, x[i + 10], S43, 4293915773u);
+					MD5.II(ref bb, cc, dd, aa, x[i + 1], S44, 2240044497u);
+					MD5.II(ref aa, bb, cc, dd, x[i + 8], S41, 1873313359u);
+					MD5.II(ref dd, aa, bb, cc, x[i + 15], S42, 4264355552u);
+					MD5.II(ref cc, dd, aa, bb, x[i + 6], S43, 2734768916u);
+					MD5.II(ref bb, cc, dd, aa, x[i + 13], S44, 1309151649u);
+					MD5.II(ref aa, bb, cc, dd, x[i + 4], S41, 4149444226u);
+					MD5.II(ref dd, aa, bb, cc, x[i + 11], S42, 3174756917u);
+					MD5.II(ref cc, dd, aa, bb, x[i + 2], S43, 718787259u);
+					MD5.II(ref bb, cc, dd, aa, x[i + 9], S44, 3951481745u);
 					// Chaining: the block's result is added into the running state, which the next
 					// block starts from.
 					MD5.A += aa;
@@ -278,7 +276,7 @@ namespace DalviRia
 				// A, B, C and D are static and shared by every caller, so they must be reset
 				// before each digest.
 				MD5.MD5_Init();
-				uint[] state = MD5.MD5_Trasform(MD5.MD5_Append(input));
+				uint[] state = MD5.MD5_Transform(MD5.MD5_Append(input));
 				// The four state words are written out low byte first, giving the 16-byte digest.
 				byte[] result = new byte[state.Length * 4];
 				int i = 0;
@@ -325,8 +323,7 @@ namespace DalviRia
 			}
 			public static string TestSuite()
 			{
-				string result = "";
-				return (result + MD5.Test("") + MD5.Test("a") + MD5.Test("abc") + MD5.Test("message digest") + MD5.Test("abcdefghijklmnopqrstuvwxyz")) + MD5.Test("ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789") + MD5.Test("12345678901234567890123456789012345678901234567890123456789012345678901234567890");
+				return MD5.Test("") + MD5.Test("a") + MD5.Test("abc") + MD5.Test("message digest") + MD5.Test("abcdefghijklmnopqrstuvwxyz") + MD5.Test("ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789") + MD5.Test("12345678901234567890123456789012345678901234567890123456789012345678901234567890");
 			}
 		}
 	}
