@@ -18,7 +18,7 @@ namespace DalviRia
     /// </summary>
     public class Scrapping
     {
-        private static char[] CS = new char[] { ':', '\r', '\n', ' ', '\0', '\'', '\"', '(', ')' };
+        private static char[] UrlTrimChars = new char[] { ':', '\r', '\n', ' ', '\0', '\'', '\"', '(', ')' };
         
         public static List<string> fileTypes = new List<string>();
 
@@ -50,7 +50,6 @@ namespace DalviRia
                     myResp = (HttpWebResponse)req.GetResponse();
                     string cType = myResp.ContentType.ToLower();
                     urlPath = myResp.ResponseUri.AbsoluteUri;
-                    Uri responseUri = myResp.ResponseUri;
                     OBUtility.EContentType? contenttype = null;
                     // The first substring match wins, so "application/xhtml+xml" is treated as
                     // Application and only text types come back as a string. A content type that
@@ -125,7 +124,6 @@ namespace DalviRia
                                 strHtml = sr.ReadToEnd();
                                 sr.Close();
                                 myResp.Close();
-                                req = null;
 
                                 // Text is re-encoded as UTF-16 before saving, and SaveFile decodes
                                 // it with the same encoding, so both sides must keep
@@ -141,13 +139,13 @@ namespace DalviRia
                                 // Non-text bodies are copied unchanged in 1 KB chunks and the
                                 // method returns "", so callers never parse images or other
                                 // binaries for links.
-                                byte[] bbb = new byte[1024];
-                                int read = resStream.Read(bbb, 0, bbb.Length);
+                                byte[] buffer = new byte[1024];
+                                int read = resStream.Read(buffer, 0, buffer.Length);
 
                                 while (read > 0)
                                 {
-                                    ms.Write(bbb, 0, read);
-                                    read = resStream.Read(bbb, 0, bbb.Length);
+                                    ms.Write(buffer, 0, read);
+                                    read = resStream.Read(buffer, 0, buffer.Length);
                                 }
                                 ms.Flush();
 
@@ -160,10 +158,6 @@ namespace DalviRia
                         myResp.Close();
                         myResp = null;
                     }
-                    catch
-                    { }
-                    try
-                    { req = null; }
                     catch
                     { }
                     return strHtml;
@@ -198,7 +192,6 @@ namespace DalviRia
                     myResp = (HttpWebResponse)req.GetResponse();
                     string cType = myResp.ContentType.ToLower();
                     urlPath = myResp.ResponseUri.AbsoluteUri;
-                    Uri responseUri = myResp.ResponseUri;
                     OBUtility.EContentType? contenttype = null;
                     if (cType.IndexOf("text") >= 0)
                     {
@@ -260,13 +253,13 @@ namespace DalviRia
 
                                     // The whole body is buffered so it can be read twice: once to
                                     // find the meta charset and once to decode with it.
-                                    byte[] read = new byte[1024];
-                                    int reads = resStream.Read(read, 0, read.Length);
+                                    byte[] buffer = new byte[1024];
+                                    int read = resStream.Read(buffer, 0, buffer.Length);
 
-                                    while (reads > 0)
+                                    while (read > 0)
                                     {
-                                        ms.Write(read, 0, reads);
-                                        reads = resStream.Read(read, 0, read.Length);
+                                        ms.Write(buffer, 0, read);
+                                        read = resStream.Read(buffer, 0, buffer.Length);
                                     }
                                     ms.Flush();
                                     try
@@ -292,9 +285,6 @@ namespace DalviRia
                                                 
                                             }
                                         }
-                                        cc = "";
-                                        mat = null;
-                                        reg = null;
                                     }
                                     catch
                                     {
@@ -335,13 +325,13 @@ namespace DalviRia
                             }
                             else
                             {
-                                byte[] bbb = new byte[1024];
-                                int read = resStream.Read(bbb, 0, bbb.Length);
+                                byte[] buffer = new byte[1024];
+                                int read = resStream.Read(buffer, 0, buffer.Length);
 
                                 while (read > 0)
                                 {
-                                    ms.Write(bbb, 0, read);
-                                    read = resStream.Read(bbb, 0, bbb.Length);
+                                    ms.Write(buffer, 0, read);
+                                    read = resStream.Read(buffer, 0, buffer.Length);
                                 }
                                 ms.Flush();
 
@@ -354,10 +344,6 @@ namespace DalviRia
                         myResp.Close();
                         myResp = null;
                     }
-                    catch
-                    { }
-                    try
-                    { req = null; }
                     catch
                     { }
                     
@@ -523,9 +509,8 @@ namespace DalviRia
                     }
                 }
             }
-            catch(Exception ex)
+            catch
             {
-
             }
             return list;
         }
@@ -606,7 +591,7 @@ namespace DalviRia
                             {
                                 Att = ele,
                                 Ele = "style_BACKGROUND-IMAGE",
-                                Url = m3.Value.Substring(3).Trim(CS)
+                                Url = m3.Value.Substring(3).Trim(UrlTrimChars)
                             });
                         }
                     }
@@ -642,7 +627,6 @@ namespace DalviRia
                         File.WriteAllText(filePath, str, Encoding.Unicode);
                         break;
                     default:
-                        byte[] bbb = ms.ToArray();
                         File.WriteAllBytes(filePath, ms.ToArray());
                         break;
                 }
