@@ -612,9 +612,9 @@ namespace DalviRia
         /// </summary>
         public static void SaveDatabase(string filedb)
         {
-            SQLiteMemoryManager mmm = new SQLiteMemoryManager();
-            mmm._globalConnection = con;
-            mmm.BackupDatabase(filedb, false);
+            SQLiteMemoryManager manager = new SQLiteMemoryManager();
+            manager._globalConnection = con;
+            manager.BackupDatabase(filedb, false);
         }
 
         /// <summary>
@@ -623,9 +623,9 @@ namespace DalviRia
         /// </summary>
         public static void LoadDatabase(string filedb)
         {
-            SQLiteMemoryManager mmm = new SQLiteMemoryManager();
-            mmm._globalConnection = con;
-            mmm.BackupDatabase(filedb, true);
+            SQLiteMemoryManager manager = new SQLiteMemoryManager();
+            manager._globalConnection = con;
+            manager.BackupDatabase(filedb, true);
             // The reset runs only after the copy, because the copy overwrites the main database.
             Batch(new List<SQLiteCommand>() { new SQLiteCommand("update Links set isover=0 where isover=1") });
         }
