@@ -40,14 +40,14 @@ namespace DalviRia
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     XmlAttribute urlatt = xmldoc1.CreateAttribute("url");
-                    XmlAttribute depthatt = xmldoc1.CreateAttribute("level");
+                    XmlAttribute levelatt = xmldoc1.CreateAttribute("level");
                     XmlAttribute isoveratt = xmldoc1.CreateAttribute("isover");
                     XmlAttribute istextatt = xmldoc1.CreateAttribute("istext");
                     XmlAttribute exatt = xmldoc1.CreateAttribute("ex");
                     XmlAttribute locationurlatt = xmldoc1.CreateAttribute("locationurl");
                     XmlElement element1 = xmldoc1.CreateElement("item");
                     element1.Attributes.Append(urlatt);
-                    element1.Attributes.Append(depthatt);
+                    element1.Attributes.Append(levelatt);
                     element1.Attributes.Append(isoveratt);
                     element1.Attributes.Append(istextatt);
                     element1.Attributes.Append(exatt);
@@ -120,31 +120,31 @@ namespace DalviRia
                 throw new Exception("read xml link count error");
             }
 
-            XmlNodeList nn1 = nodelist[0].ChildNodes;
-            for (int i = 0; i < nn1.Count; i++)
+            XmlNodeList linkNodes = nodelist[0].ChildNodes;
+            for (int i = 0; i < linkNodes.Count; i++)
             {
                 SQLiteCommand cmd1 = new SQLiteCommand();
                 cmd1.CommandText = "insert into Links('url','level','isover','istext','ex','locationurl') values(?,?,?,?,?,?)";
                 SQLiteParameter p1 = new SQLiteParameter();
                 p1.DbType = DbType.String;
-                p1.Value = nn1[i].Attributes["url"].Value;
+                p1.Value = linkNodes[i].Attributes["url"].Value;
                 SQLiteParameter p2 = new SQLiteParameter();
                 p2.DbType = DbType.Int32;
                 // An empty or non-numeric level or isover value throws a FormatException here, and
                 // no rows are inserted because the batch has not run yet.
-                p2.Value = Convert.ToInt32(nn1[i].Attributes["level"].Value);
+                p2.Value = Convert.ToInt32(linkNodes[i].Attributes["level"].Value);
                 SQLiteParameter p3 = new SQLiteParameter();
                 p3.DbType = DbType.Int32;
-                p3.Value = Convert.ToInt32(nn1[i].Attributes["isover"].Value);
+                p3.Value = Convert.ToInt32(linkNodes[i].Attributes["isover"].Value);
                 SQLiteParameter p4 = new SQLiteParameter();
                 p4.DbType = DbType.Boolean;
-                p4.Value = Convert.ToBoolean(nn1[i].Attributes["istext"].Value);
+                p4.Value = Convert.ToBoolean(linkNodes[i].Attributes["istext"].Value);
                 SQLiteParameter p5 = new SQLiteParameter();
                 p5.DbType = DbType.String;
-                p5.Value = nn1[i].Attributes["ex"].Value;
+                p5.Value = linkNodes[i].Attributes["ex"].Value;
                 SQLiteParameter p6 = new SQLiteParameter();
                 p6.DbType = DbType.String;
-                p6.Value = nn1[i].Attributes["locationurl"].Value;
+                p6.Value = linkNodes[i].Attributes["locationurl"].Value;
 
                 cmd1.Parameters.Add(p1);
                 cmd1.Parameters.Add(p2);
@@ -156,23 +156,23 @@ namespace DalviRia
             }
 
 
-            XmlNodeList nn2 = nodelist[1].ChildNodes;
-            for (int i = 0; i < nn2.Count; i++)
+            XmlNodeList replaceNodes = nodelist[1].ChildNodes;
+            for (int i = 0; i < replaceNodes.Count; i++)
             {
                 SQLiteCommand cmd1 = new SQLiteCommand();
                 cmd1.CommandText = "insert into UrlReplace('url','htmllabel','attname','urllabel') values(?,?,?,?)";
                 SQLiteParameter p1 = new SQLiteParameter();
                 p1.DbType = DbType.String;
-                p1.Value = nn2[i].Attributes["url"].Value;
+                p1.Value = replaceNodes[i].Attributes["url"].Value;
                 SQLiteParameter p2 = new SQLiteParameter();
                 p2.DbType = DbType.String;
-                p2.Value = nn2[i].Attributes["htmllabel"].Value;
+                p2.Value = replaceNodes[i].Attributes["htmllabel"].Value;
                 SQLiteParameter p3 = new SQLiteParameter();
                 p3.DbType = DbType.String;
-                p3.Value = nn2[i].Attributes["attname"].Value;
+                p3.Value = replaceNodes[i].Attributes["attname"].Value;
                 SQLiteParameter p4 = new SQLiteParameter();
                 p4.DbType = DbType.String;
-                p4.Value = nn2[i].Attributes["urllabel"].Value;
+                p4.Value = replaceNodes[i].Attributes["urllabel"].Value;
 
                 cmd1.Parameters.Add(p1);
                 cmd1.Parameters.Add(p2);
